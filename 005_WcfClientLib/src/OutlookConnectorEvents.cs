@@ -24,11 +24,7 @@ namespace WcfClientLib
 
     public delegate void OutlookProcessTerminationEventHandler();
 
-    public delegate void OutlookCommIsReadeyEventHandler();
-
     public delegate void FindOutlookContactsEventHandler();
 
     public delegate void GetContactImageEventHandler(string email, string name, string num, string callUid);
-
-    public delegate void ChannelFailureEventHandler();
 } //namespace WcfClientLib
