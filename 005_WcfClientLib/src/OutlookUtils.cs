@@ -293,7 +293,7 @@ namespace WcfClientLib
         {
 
             {
-                string workingdirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+                string workingdirectory = AssemblyDirectory;
                 string launchpath = "AlertServer.exe";
                 Process[] oProc = Process.GetProcessesByName("AlertServer");
                 if (oProc != null && oProc.Length > 0)
@@ -349,8 +349,8 @@ namespace WcfClientLib
         }
 
         /// <summary>
-        /// Unlike the Substring approach, this unescapes URI characters, so "%20" in the path
-        /// becomes a space.
+        /// The library's folder as a local path; URI characters are unescaped, so "%20" in the
+        /// path becomes a space.
         /// </summary>
         public static string AssemblyDirectory
         {
