@@ -38,12 +38,13 @@ namespace Backend.Tests
             _process.StandardInput.Flush();
         }
 
-        public void WaitForLine(string text)
+        /// <summary>The next line printed that holds the text.</summary>
+        public string WaitForLine(string text)
         {
             string line;
             while (_lines.TryTake(out line, 15000))
                 if (line.Contains(text))
-                    return;
+                    return line;
             throw new TimeoutException("The AlertServer did not print " + text);
         }
 

@@ -1,5 +1,5 @@
 using Microsoft.Office.Interop.Outlook;
-using Lorvitec.Office.Outlook;
+using Taldalio.Office.Outlook;
 using Excp = System.Exception;
 using Comm = Microsoft.Office.Core.CommandBarButton;
 using System;
@@ -19,6 +19,45 @@ namespace Lorvitec.OutlookAddIn
         LorvitecUserCtl m_LorvitecUserCtl;
 
         #region Create Context Menu
+
+        public ItemContextMenuHandler(Application app)
+            : base(app)
+        {
+            _app = app;
+        }
+
+        /// <summary>
+        /// For a single selected contact, adds a popup with one button per phone number; each
+        /// button's tag is "Phone" and the number's index.
+        /// </summary>
+        protected override void OnItemContextMenuDisplay(Microsoft.Office.Core.CommandBar commandBar, Selection selection)
+        {
+            using (Log.VerboseCall())
+            {
+                try
+                {
+                    outlookContact = selection.Count == 1 ? selection[1] as ContactItem : null;
+                    if (outlookContact == null)
+                        return;
+                    m_LorvitecUserCtl = Globals.ThisAddIn.LorvitecUserCtl;
+                    _contact = new ContactInfo(outlookContact);
+                    _ctxMenuPhone = (Microsoft.Office.Core.CommandBarPopup)commandBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlPopup, Temporary: true);
+                    _ctxMenuPhone.Caption = "Call";
+                    _buttonsPhone = new Comm[_contact.PhoneNumbers.Count];
+                    for (int i = 0; i < _buttonsPhone.Length; i++)
+                    {
+                        _buttonsPhone[i] = (Comm)_ctxMenuPhone.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, Temporary: true);
+                        _buttonsPhone[i].Caption = _contact.PhoneNumbers[i].ToString();
+                        _buttonsPhone[i].Tag = "Phone" + i;
+                        _buttonsPhone[i].Click += OnMakeCall;
+                    }
+                }
+                catch (Excp exp)
+                {
+                    Log.Verbose("OnItemContextMenuDisplay: exception: " + exp.Message);
+                }
+            }
+        }
 
         private void OnMakeCall(Microsoft.Office.Core.CommandBarButton btn, ref bool CancelDefault)
         {

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Ribbon;
-using Lorvitec.Office.Outlook;
+using Taldalio.Office.Outlook;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Lorvitec.OutlookAddIn

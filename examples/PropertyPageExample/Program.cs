@@ -77,7 +77,7 @@ namespace PropertyPageExample
         [STAThread]
         static void Main(string[] args)
         {
-            Application.Run(new OptionsDialog(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "phone-prefix.txt")));
+            System.Windows.Forms.Application.Run(new OptionsDialog(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "phone-prefix.txt")));
         }
     }
 }
