@@ -50,7 +50,10 @@ namespace WcfClientExample
             client.OutlookCommIsReadeyEvent += () => Console.WriteLine("OutlookCommIsReadey");
             client.ChannelFailureEvent += () => Console.WriteLine("ChannelFailure");
 
+            client.OutlookProcessMonitor.OutlookProcessStartEvent += () => Console.WriteLine("OutlookProcessStart");
+            client.OutlookProcessMonitor.OutlookProcessTerminationEvent += () => Console.WriteLine("OutlookProcessTermination");
             client.InitProcessMonitor(clientId);
+            client.InitOutlookProcessMonitor(clientId);
             Console.WriteLine("{0}: {1}", clientId, client.JabberServiceClient == null ? "not connected: waiting for the AlertServer" : "connected");
 
             string line;
