@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
 using ObroVik.SmartTag;
@@ -91,6 +92,30 @@ namespace Backend.Tests
             _module.ShowErrorDialog(this, error);
             Assert.IsType<ADXExternalException>(received.Exception);
             Assert.Same(error, received.Exception.InnerException);
+        }
+
+        [Fact]
+        public void ShowErrorDialogWithoutAHandlerOpensTheDialogWithTheSmartTagsMessage()
+        {
+            var module = new TestTagModule();
+            module.LibraryName.Add(1033, "Phone tags");
+            string shown = null;
+            using (var close = new Timer { Interval = 300 })
+            {
+                close.Tick += (sender, e) =>
+                {
+                    close.Stop();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        shown = string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text));
+                        form.Close();
+                    }
+                };
+                close.Start();
+                module.ShowErrorDialog(this, new InvalidOperationException("recognizer failed"));
+            }
+            Assert.Contains("An error occured in the code of the Phone tags smart tag.", shown);
+            Assert.Contains("recognizer failed", shown);
         }
 
         [Fact]

@@ -39,6 +39,7 @@ public static class ADXExceptionManager
 				Location = new Point(12, 90), Size = new Size(496, 180)
 			});
 			FlowLayoutPanel buttonPanel = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, Height = 40 };
+			form.Controls.Add(buttonPanel);
 			DialogResult[] results = ResultsOf(buttons);
 			for (int i = results.Length - 1; i >= 0; i--)
 			{
@@ -50,7 +51,6 @@ public static class ADXExceptionManager
 					form.ActiveControl = button;
 				}
 			}
-			form.Controls.Add(buttonPanel);
 			return form.ShowDialog();
 		}
 	}
