@@ -102,4 +102,33 @@ namespace Backend.Tests
             Assert.Equal("Outlook: Dial +15551002002", _server.WaitForLine("Dial"));
         }
     }
+
+    /// <summary>The add-in started before the AlertServer, as the Outlook stand-in runs it.</summary>
+    public class AddInBeforeServerTests
+    {
+        [Fact]
+        public void ServerStartedAfterTheAddInGetsTheContactsOfOutlooksContactsFolder()
+        {
+            var application = new OutlookApplication();
+            Items items = application.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts).Items;
+            items.Add(new ContactItem { FullName = "Ann Lee", BusinessTelephoneNumber = "555-1001", MobileTelephoneNumber = "555-1002" });
+            // Not a contact (a distribution list, say): left out.
+            items.Add(new object());
+            var addIn = new ThisAddIn(new Microsoft.Office.Tools.Outlook.Factory(), application);
+            addIn.ThisAddIn_Startup(application, EventArgs.Empty);
+            try
+            {
+                using (var server = new AlertServerProcess())
+                {
+                    server.WaitForLine("Outlook: Initialize");
+                    Assert.Equal("Outlook: SetOutlookContacts 1", server.WaitForLine("SetOutlookContacts"));
+                    Assert.Equal("  Ann Lee: Business 555-1001, Mobile 555-1002", server.WaitForLine("Ann Lee"));
+                }
+            }
+            finally
+            {
+                addIn.ThisAddIn_Shutdown(application, EventArgs.Empty);
+            }
+        }
+    }
 }

@@ -1,9 +1,10 @@
 // Stand-in for the alert server (AlertServer.exe), which commands the phone system and is not in
 // this repository. It serves IJabberSvc at the endpoint of 005_WcfClientLib's App.config, keeps the
-// clients that Initialize, prints each request, relays what one client asks for another, prints
-// Dial, Ignore and SendToVm (the phone system is not here) and hands each line of its standard
-// input to the Controller library as a phone server message, sending the Controller's events to
-// every client. It runs until it is ended (Ctrl+C), and then tells its clients Terminating.
+// clients that Initialize, prints each request (and the name and numbers of each contact sent to
+// it), relays what one client asks for another, prints Dial, Ignore and SendToVm (the phone system
+// is not here) and hands each line of its standard input to the Controller library as a phone
+// server message, sending the Controller's events to every client. It runs until it is ended
+// (Ctrl+C), and then tells its clients Terminating.
 using System;
 using System.Collections.Concurrent;
 using System.Configuration;
@@ -109,6 +110,8 @@ namespace AlertServer
         public void SetOutlookContacts(OutlookContacts outlookContacts)
         {
             Relay("SetOutlookContacts " + outlookContacts.OutlookContactCollection.Count, c => c.FoundContacts(outlookContacts));
+            foreach (OutlookContact contact in outlookContacts.OutlookContactCollection.Values)
+                Console.WriteLine("  {0}: {1}", contact.FullName, string.Join(", ", contact.PhoneDict.Select(p => p.Value + " " + p.Key)));
         }
 
         public void SetOutlookContact(OutlookContact outlookContact)

@@ -1,5 +1,6 @@
 // Stand-in for Outlook's object model (Microsoft.Office.Interop.Outlook), part of the host program
 // that is not here: only the members this project calls.
+using System;
 using System.Collections.Generic;
 using Microsoft.Office.Core;
 
@@ -12,6 +13,8 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>The Outlook application that hosts the add-in.</summary>
     public class Application
     {
+        public NameSpace Session { get; } = new NameSpace();
+
         public event ApplicationEvents_11_ItemContextMenuDisplayEventHandler ItemContextMenuDisplay;
 
         /// <summary>The host's part: a right click on the selection shows its context menu.</summary>
@@ -23,6 +26,34 @@ namespace Microsoft.Office.Interop.Outlook
                 handler(commandBar, selection);
             return commandBar;
         }
+    }
+
+    /// <summary>The folders that Outlook keeps for each store.</summary>
+    public enum OlDefaultFolders
+    {
+        olFolderContacts = 10
+    }
+
+    /// <summary>The session's store; the contacts folder is the only default folder here.</summary>
+    public class NameSpace
+    {
+        private readonly MAPIFolder _contacts = new MAPIFolder();
+
+        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
+        {
+            return _contacts;
+        }
+    }
+
+    /// <summary>A folder of the store, with its items.</summary>
+    public class MAPIFolder
+    {
+        public Items Items { get; } = new Items();
+    }
+
+    /// <summary>The items of a folder.</summary>
+    public class Items : List<object>
+    {
     }
 
     /// <summary>The window that shows an item.</summary>
@@ -73,6 +104,9 @@ namespace Microsoft.Office.Interop.Outlook
             if (handler != null)
                 handler(name);
         }
+
+        /// <summary>The store's id of the contact, its own for each.</summary>
+        public string EntryID { get; } = Guid.NewGuid().ToString("N").ToUpperInvariant();
 
         public string FullName { get { return Get("FullName"); } set { Set("FullName", value); } }
         public string BusinessTelephoneNumber { get { return Get("BusinessTelephoneNumber"); } set { Set("BusinessTelephoneNumber", value); } }
