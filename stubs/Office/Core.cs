@@ -23,8 +23,6 @@ namespace Microsoft.Office.Core
     {
         private readonly List<CommandBarControl> _controls = new List<CommandBarControl>();
 
-        public int Count { get { return _controls.Count; } }
-
         public CommandBarControl Add(MsoControlType Type, object Id = null, object Parameter = null, object Before = null, object Temporary = null)
         {
             CommandBarControl control = Type == MsoControlType.msoControlPopup ? (CommandBarControl)new CommandBarPopup() : new CommandBarButton();
