@@ -15,12 +15,9 @@ namespace Backend.Tests
             return new Call { uid = uid, id = uid + "-id", caller_id_num = num, caller_id_name = name, status = status };
         }
 
-        // The worker notices the cancel only once the next message wakes it, and the test waits
-        // for the worker to end.
         private static void Stop(Controller.Controller controller)
         {
             controller.KillMessageHandlingThread();
-            controller.EnqueueMessage("");
         }
 
         [Fact]
@@ -45,6 +42,15 @@ namespace Backend.Tests
             Assert.True(raised.WaitOne(5000));
             var call = (Call)received.Calls["u1"];
             Assert.Equal(new[] { "9", "on_hold", "100", "Ann" }, new[] { call.id, call.status, call.caller_id_num, call.caller_id_name });
+
+            // Another thread reads the call list while the message thread adds calls.
+            for (int i = 0; i < 2000; i++)
+                controller.EnqueueMessage("<currentCalls><line id=\"1\" uid=\"n" + i + "\" caller_id_num=\"100\" status=\"ringing\"/></currentCalls>");
+            while (controller.CallCollection.Count < 2001)
+            {
+                Assert.NotNull(controller.CallCollection.CallList);
+                Thread.Sleep(1);
+            }
             Stop(controller);
         }
 
@@ -115,8 +121,13 @@ namespace Backend.Tests
             {
                 var contacts = new OutlookContacts();
                 var contact = new OutlookContact { FullName = "Ann Lee", Key = "k1" };
-                contact.PhoneDict["5551001"] = PhoneType.Mobile;
-                contact.EmailDict["ann@example.org"] = "Ann Lee";
+                // Read, edit and set back, as a caller of the properties does.
+                Dictionary<string, PhoneType> phones = contact.PhoneDict;
+                phones["5551001"] = PhoneType.Mobile;
+                contact.PhoneDict = phones;
+                Dictionary<string, string> emails = contact.EmailDict;
+                emails["ann@example.org"] = "Ann Lee";
+                contact.EmailDict = emails;
                 contacts.OutlookContactCollection["k1"] = contact;
                 OutlookContacts.SerializeToBinary(folder, "contacts.bin", contacts);
 

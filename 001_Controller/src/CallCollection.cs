@@ -32,10 +32,11 @@ namespace Controller
         {
             get
             {
-                // Builds the list without the lock, so it can throw if another thread changes the
-                // table at the same time.
-                return
-                    m_Calls.Values.OfType<Call>().ToList<Call>();
+                lock (callLock)
+                {
+                    return
+                        m_Calls.Values.OfType<Call>().ToList<Call>();
+                }
             }
            
         }

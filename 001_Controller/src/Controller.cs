@@ -82,9 +82,12 @@ namespace Controller {
         // Kill message handling thread
         public void KillMessageHandlingThread()
         {
-            // Only sets a flag. A worker blocked in Monitor.Wait notices it only after the next
-            // message is enqueued.
+            // Sets the flag, then wakes a worker blocked in Monitor.Wait so that it sees it.
             backgroundWorker.CancelAsync();
+            lock (QLock)
+            {
+                Monitor.Pulse(QLock);
+            }
         }
 
         // Implement the function executed during DoWork
@@ -117,6 +120,12 @@ namespace Controller {
                         // queue.
                         while (MessageQueue.Count == 0)
                         {
+                            if (backgroundWorker.CancellationPending)
+                            {
+                                Log.Verbose("Canceling by user");
+                                e.Cancel = true;
+                                return;
+                            }
                             Monitor.Wait(QLock);
                         }
                         data = MessageQueue.Dequeue();

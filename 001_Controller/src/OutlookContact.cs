@@ -52,9 +52,9 @@ namespace Controller
             }
             set
             {
-                // The getter never returns null, so the old dictionary is always cleared before
-                // being replaced. Any other holder of that instance sees it emptied.
-                if (EmailDict != null)
+                // The old dictionary is cleared before being replaced, unless it is the one given.
+                // Any other holder of that instance sees it emptied.
+                if (EmailDict != null && EmailDict != value)
                 {
                     EmailDict.Clear();
                 }
@@ -79,7 +79,7 @@ namespace Controller
             }
             set
             {
-                if (m_PhoneDict != null)
+                if (m_PhoneDict != null && m_PhoneDict != value)
                 {
                     m_PhoneDict.Clear();
                 }
