@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.IO;
+using System.ServiceModel;
 using System.Threading;
 using Controller;
 using Microsoft.CSharp;
@@ -34,6 +35,10 @@ namespace Backend.Tests
                 server.WaitForLine("Outlook-register: Initialize");
                 Assert.True(client.IsClientInitialized("Outlook-register"));
                 Assert.False(client.IsClientInitialized("Nobody"));
+                // Connecting again lets go of the first proxy's channel.
+                ICommunicationObject first = client.JabberServiceClient.InnerDuplexChannel;
+                Assert.True(client.Initialize("Outlook-register"));
+                Assert.Equal(CommunicationState.Closed, first.State);
                 Assert.False(client.Initialize(""));
                 Close(client);
             }

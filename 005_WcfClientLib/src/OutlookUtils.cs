@@ -20,6 +20,7 @@ namespace WcfClientLib
                 RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Office\\14.0\\Outlook");
                 // A missing "Bitness" value becomes "" and compares as not x64.
                 string value = (string)key.GetValue("Bitness", "");
+                key.Close();
                 // The comparison ignores case, so "X64" also counts.
                 if (String.Compare(value, "x64", true) == 0)
                 {
@@ -80,9 +81,9 @@ namespace WcfClientLib
                 rk = rk.OpenSubKey(subkey + "\\" + runName, false);
                 if (rk != null)
                 {
-                    // A key without a "Path" value makes ToString throw. The catch only logs it,
-                    // and the search moves on to the next location.
-                    exePath = rk.GetValue("Path").ToString();
+                    // A key without a "Path" value reads as "", and the search moves on to the
+                    // next location.
+                    exePath = rk.GetValue("Path", "").ToString();
                     if (rk != null) rk.Close();
                     if (!string.IsNullOrEmpty(exePath)) return exePath;
                 }
@@ -99,7 +100,7 @@ namespace WcfClientLib
                     rk = rk.OpenSubKey(subkey + "\\" + runName, false);
                     if (rk != null)
                     {
-                        exePath = rk.GetValue("Path").ToString();
+                        exePath = rk.GetValue("Path", "").ToString();
                         if (rk != null) rk.Close();
                         if (!string.IsNullOrEmpty(exePath)) return exePath;
                     }
@@ -120,7 +121,7 @@ namespace WcfClientLib
                     rk = rk.OpenSubKey(subkey + "\\" + runName, false);
                     if (rk != null)
                     {
-                        exePath = rk.GetValue("Path").ToString();
+                        exePath = rk.GetValue("Path", "").ToString();
                         if (rk != null) rk.Close();
                         if (!string.IsNullOrEmpty(exePath)) return exePath;
                     }
@@ -139,7 +140,7 @@ namespace WcfClientLib
                     rk = rk.OpenSubKey(subkey + "\\" + runName, false);
                     if (rk != null)
                     {
-                        exePath = rk.GetValue("Path").ToString();
+                        exePath = rk.GetValue("Path", "").ToString();
                         if (rk != null) rk.Close();
                         if (!string.IsNullOrEmpty(exePath)) return exePath;
                     }

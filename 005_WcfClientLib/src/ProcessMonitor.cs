@@ -491,8 +491,8 @@ namespace WcfClientLib
                 }
                 if (stopWatch != null)
                 {
-                    stopWatch.Dispose();
                     stopWatch.Stop();
+                    stopWatch.Dispose();
                 }
             }
             catch

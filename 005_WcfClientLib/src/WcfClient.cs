@@ -324,6 +324,15 @@ namespace WcfClientLib
                         return false;
                     }
 
+                    // The proxy being replaced is let go of: its handlers are detached and its
+                    // channel aborted, so none of its events reaches the new proxy.
+                    if (m_JabberSvcClient != null)
+                    {
+                        m_JabberSvcClient.InnerDuplexChannel.Closed -= new EventHandler(InnerDuplexChannel_Closed);
+                        m_JabberSvcClient.InnerDuplexChannel.Faulted -= new EventHandler(InnerDuplexChannel_Faulted);
+                        m_JabberSvcClient.Abort();
+                    }
+
                     // Create a WCF service client instance to communicate with the WCF service
                     m_JabberSvcClient = new JabberSvcClient(instanceContext);
                     if (m_JabberSvcClient == null)
@@ -764,9 +773,12 @@ namespace WcfClientLib
                         Log.Verbose("Calling m_JabberSvcClient.OpenContactDetails");
                         m_JabberSvcClient.OpenContactDetails(email, name, num, callUid);
                     }
+                    else if (m_JabberSvcClient == null)
+                    {
+                        Log.Verbose("m_JabberSvcClient is null");
+                    }
                     else
                     {
-                        // Reached also when no proxy exists.
                         Log.VerboseFormat("Comm channel state: {0}", m_JabberSvcClient.InnerDuplexChannel.State.ToString());
                     }
                 }
