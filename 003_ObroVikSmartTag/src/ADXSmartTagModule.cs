@@ -61,7 +61,7 @@ public class ADXSmartTagModule : Component
 	/// </summary>
 	~ADXSmartTagModule()
 	{
-        Dispose();
+        Dispose(false);
 	}
 
 	/// <summary>
@@ -69,8 +69,8 @@ public class ADXSmartTagModule : Component
 	/// </summary>
 	protected override void Dispose( bool disposing )
 	{
-		// The disposed flag makes a second Dispose(true), for example one reached from the
-		// finalizer, skip the clearing and container teardown.
+		// The disposed flag makes a second Dispose(true) skip the clearing and container
+		// teardown. The finalizer passes false, so it touches no managed object.
 		if( disposing && !disposed)
 		{
 			disposed = true;
