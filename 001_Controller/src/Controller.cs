@@ -117,17 +117,13 @@ namespace Controller {
                     lock (QLock)
                     {
                         // The loop rather than a single check guards against waking with an empty
-                        // queue.
-                        while (MessageQueue.Count == 0)
+                        // queue. A cancel ends the wait, and the check at the top of the loop then
+                        // ends the worker.
+                        while (MessageQueue.Count == 0 && !backgroundWorker.CancellationPending)
                         {
-                            if (backgroundWorker.CancellationPending)
-                            {
-                                Log.Verbose("Canceling by user");
-                                e.Cancel = true;
-                                return;
-                            }
                             Monitor.Wait(QLock);
                         }
+                        if (MessageQueue.Count == 0) continue;
                         data = MessageQueue.Dequeue();
                         Log.Verbose("============= DEQUEUED MESSAGE: " + data);
                     }
