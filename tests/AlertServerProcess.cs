@@ -19,7 +19,7 @@ namespace Backend.Tests
 
         public AlertServerProcess()
         {
-            string folder = Path.Combine(Root, "005_WcfClientLib", "bin", "Debug", "net48");
+            string folder = Path.Combine(Root, "WcfClientLib", "bin", "Debug", "net48");
             _process = Process.Start(new ProcessStartInfo(Path.Combine(folder, "AlertServer.exe"))
             {
                 WorkingDirectory = folder,

@@ -1,5 +1,5 @@
 // Stand-in for the alert server (AlertServer.exe), which commands the phone system and is not in
-// this repository. It serves IJabberSvc at the endpoint of 005_WcfClientLib's App.config, keeps the
+// this repository. It serves IJabberSvc at the endpoint of WcfClientLib's App.config, keeps the
 // clients that Initialize, prints each request (and the name and numbers of each contact sent to
 // it), relays what one client asks for another, prints Dial, Ignore and SendToVm (the phone system
 // is not here) and hands each line of its standard input to the Controller library as a phone
