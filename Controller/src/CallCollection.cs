@@ -128,10 +128,10 @@ namespace Controller
                 // Removal is done after the loop, because changing a Hashtable while enumerating
                 // it throws.
                 var missingCalls = new List<Call>();
-                foreach (DictionaryEntry ECollCall in m_Calls)
+                foreach (DictionaryEntry entry in m_Calls)
                 {
                     bool found = false;
-                    Call call = (Call)ECollCall.Value;
+                    Call call = (Call)entry.Value;
 
                     for (int i = 0; i < callList.Count; i++)
                     {
@@ -153,11 +153,7 @@ namespace Controller
 
                 for (int i = 0; i < missingCalls.Count; i++)
                 {
-                    Call tmpCall = (Call)m_Calls[missingCalls[i].uid];
-
-                    m_Calls.Remove(tmpCall.uid);
-
-                    tmpCall = null;
+                    m_Calls.Remove(missingCalls[i].uid);
                 }
             }
 

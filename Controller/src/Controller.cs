@@ -20,7 +20,7 @@ namespace Controller {
 		public event CallStatusUpdateEventHandler CallStatusUpdateEvent;
 		public event MakeClientVisibleEventHandler MakeClientVisibleEvent;
         private CallCollection m_CallCollection = new CallCollection();
-        private object loginLoc = new object();
+        private object loginLock = new object();
         private bool m_LogginInProgres = false;
         /// <summary>
         /// Initial capacity only. The queue grows without limit if messages arrive faster than they
@@ -36,8 +36,8 @@ namespace Controller {
 
         public bool IsLogginInProgress
         {
-            get { lock (loginLoc) { return this.m_LogginInProgres; } }
-            set { lock (loginLoc) { this.m_LogginInProgres = value; } }
+            get { lock (loginLock) { return this.m_LogginInProgres; } }
+            set { lock (loginLock) { this.m_LogginInProgres = value; } }
 
         }
 
@@ -162,9 +162,9 @@ namespace Controller {
                         {
                             // A parse failure returns null here. Reading CallList on null then
                             // throws, and the catch below only logs it.
-                            CurrentCalls currOfflineCallsList = MessageSerializer.DeserializeObject<CurrentCalls>(xmlString);
+                            CurrentCalls currentCalls = MessageSerializer.DeserializeObject<CurrentCalls>(xmlString);
 
-                            m_CallCollection.AddOrUpdateCalls(currOfflineCallsList.CallList);
+                            m_CallCollection.AddOrUpdateCalls(currentCalls.CallList);
 
                             if (CallStatusUpdateEvent != null)
                                 this.CallStatusUpdateEvent(m_CallCollection);
@@ -182,7 +182,7 @@ namespace Controller {
                     else if (matchConnectionStatus.Success)
                     {
                         Log.Verbose("Connection status match, Continue authentication...");
-                        string Error = parseIncomingXml(matchConnectionStatus.Value.ToString(), "message", "connectionStatus").ToString();
+                        string Error = parseIncomingXml(matchConnectionStatus.Value, "message", "connectionStatus");
                         // Cleared before the event is raised, so handlers already see the login as
                         // finished.
                         IsLogginInProgress = false;
@@ -193,21 +193,21 @@ namespace Controller {
                             case "not-authorized":
                             case "malformed-request":
                             {
-                                ConnStatus m = new ConnStatus()
+                                ConnStatus connStatus = new ConnStatus()
                                 {
                                     ConnectionStatus = ConnectionStatus.Disconnected,
                                     JError = JabberError.tUnableToConnect,
                                     JErrorReason = JabberErrorReason.tBadPassword
                                 };
                                 if (ConnectionStatusEvent != null)
-                                    ConnectionStatusEvent(m);
+                                    ConnectionStatusEvent(connStatus);
 
                                 break;
                                 
                             }
                             case "Bad Host":
                             {
-                                ConnStatus n = new ConnStatus()
+                                ConnStatus connStatus = new ConnStatus()
                                 {
                                     ConnectionStatus = ConnectionStatus.Disconnected,
                                     JError = JabberError.tUnableToConnect,
@@ -215,31 +215,31 @@ namespace Controller {
 
                                 };
                                 if (ConnectionStatusEvent != null)
-                                    ConnectionStatusEvent(n);
+                                    ConnectionStatusEvent(connStatus);
                                 break;
                             }
                             case "An established connection was aborted":
                             {
-                                ConnStatus o = new ConnStatus()
+                                ConnStatus connStatus = new ConnStatus()
                                     {
                                         ConnectionStatus = ConnectionStatus.Disconnected,
                                         JError = JabberError.tConnectionAborted,
                                         JErrorReason = JabberErrorReason.tNone
                                     };
                                 if (ConnectionStatusEvent != null)
-                                    ConnectionStatusEvent(o);
+                                    ConnectionStatusEvent(connStatus);
                                 break;
                             }
                             case "connected":
                             {
-							ConnStatus p = new ConnStatus()
+							ConnStatus connStatus = new ConnStatus()
                             {
                                 ConnectionStatus = ConnectionStatus.Connected,
                                 JError = JabberError.tNone,
                                 JErrorReason = JabberErrorReason.tNone
                             };
                             if (ConnectionStatusEvent != null)
-                                ConnectionStatusEvent(p);
+                                ConnectionStatusEvent(connStatus);
                             break;
                             }
                             // Any unrecognised text, including a missing attribute that yields "",
@@ -247,14 +247,14 @@ namespace Controller {
                             default:
                             {
 
-                                ConnStatus q = new ConnStatus()
+                                ConnStatus connStatus = new ConnStatus()
                                 {
                                     ConnectionStatus = ConnectionStatus.Disconnected,
                                     JError = JabberError.tUnableToConnect,
                                     JErrorReason = JabberErrorReason.tConnRequestFailed
                                 };
                                 if (ConnectionStatusEvent != null)
-                                    ConnectionStatusEvent(q);
+                                    ConnectionStatusEvent(connStatus);
 
                                 break;
                             }

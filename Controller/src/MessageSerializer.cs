@@ -28,14 +28,14 @@ namespace Controller
                     object returnedObject = null;
                     try
                     {
-                        XmlSerializer x = new XmlSerializer(typeof(T));
+                        XmlSerializer serializer = new XmlSerializer(typeof(T));
                         using (MemoryStream memStream = new MemoryStream(StringToUTF8ByteArray(xml)))
                         {
                             XmlTextReader reader = new XmlTextReader(memStream);
                             // With no resolver, external DTDs and entities referenced by the
                             // message are not fetched.
                             reader.XmlResolver = null;
-                            returnedObject = x.Deserialize(reader);
+                            returnedObject = serializer.Deserialize(reader);
                         }
 
                     }
@@ -54,8 +54,7 @@ namespace Controller
         private static byte[] StringToUTF8ByteArray(string xmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(xmlString);
-            return byteArray;
+            return encoding.GetBytes(xmlString);
         }
     }
 }
