@@ -577,9 +577,9 @@ public class ADXSmartTagModule : Component
 											// the shell.
 											string appRef = Path.Combine(dir, productName + ".appref-ms");        
 											string productUrl = productProvider + "#" + productName +  ", Culture=" + productCulture + ", PublicKeyToken=" + productPKT + ", processorArchitecture=" + productArch;
-											Byte[] @unicode;
-											@unicode = Encoding.Unicode.GetBytes(productUrl);
-											if (@unicode.Length > 0) 
+											Byte[] productUrlBytes;
+											productUrlBytes = Encoding.Unicode.GetBytes(productUrl);
+											if (productUrlBytes.Length > 0) 
 											{
 												FileStream tempAppRef = null;
 												try
@@ -590,7 +590,7 @@ public class ADXSmartTagModule : Component
 													// little-endian byte-order mark.
 													tempAppRef.WriteByte(0xFF);
 													tempAppRef.WriteByte(0xFE);				
-													tempAppRef.Write(@unicode, 0, @unicode.Length);
+													tempAppRef.Write(productUrlBytes, 0, productUrlBytes.Length);
 													tempAppRef.Flush();
 												}
 												finally
@@ -906,10 +906,10 @@ public class ADXSmartTagModule : Component
 		// GUIDs. On WOW64 it also registers the types for the other bitness and repeats the pass
 		// in the swapped view.
 		bool isWow64 = false;
-		bool isAsm = false;
-		ADXSmartTagModule temp = null;
-		ADXRegistryKey targetUserAsA = null;
-		ADXRegistryKey targetUserAsB = null;
+		bool isMachineWide = false;
+		ADXSmartTagModule moduleInstance = null;
+		ADXRegistryKey targetClasses = null;
+		ADXRegistryKey targetUser = null;
 		ADXRegistryKey targetMachine = null;
 		try
 		{
@@ -917,33 +917,33 @@ public class ADXSmartTagModule : Component
 			isWow64 = Utilities.CheckSystemWow64Support(ref isWindows32);
 			//HKCU\Software\Microsoft\Office\Common\Smart Tag\Actions
 			//HKCU\Software\Microsoft\Office\Common\Smart Tag\Recognizers
-			ADXRegistry regAdxCsI = ADXRegistry.CurrentUser.OpenKey("Software\\Classes\\CLSID\\" + module.GUID.ToString("B"), true);
+			ADXRegistry moduleClsidKey = ADXRegistry.CurrentUser.OpenKey("Software\\Classes\\CLSID\\" + module.GUID.ToString("B"), true);
 			try
 			{
 				// If the per-user CLSID key for the module is missing, the module is treated as
-				// registered machine-wide (isAsm). The machine-wide ClassesRoot is then used
+				// registered machine-wide (isMachineWide). The machine-wide ClassesRoot is then used
 				// instead of HKCU\Software\Classes.
-				if (regAdxCsI.CurrentKey == null)
+				if (moduleClsidKey.CurrentKey == null)
 				{
-					isAsm = true;
+					isMachineWide = true;
 				}
 			}
 			finally
 			{
-				regAdxCsI.Dispose();
+				moduleClsidKey.Dispose();
 			}
-			if (isAsm)
+			if (isMachineWide)
 			{
 				if (isWindows32)
 				{					
-					targetUserAsB = ADXRegistry.CurrentUser32;
-					targetUserAsA = ADXRegistry.ClassesRoot32;
+					targetUser = ADXRegistry.CurrentUser32;
+					targetClasses = ADXRegistry.ClassesRoot32;
 					targetMachine = ADXRegistry.LocalMachine32;
 				}
 				else
 				{					
-					targetUserAsB = ADXRegistry.CurrentUser64;
-					targetUserAsA = ADXRegistry.ClassesRoot64;
+					targetUser = ADXRegistry.CurrentUser64;
+					targetClasses = ADXRegistry.ClassesRoot64;
 					targetMachine = ADXRegistry.LocalMachine64;
 				}
 			}
@@ -951,15 +951,15 @@ public class ADXSmartTagModule : Component
 			{
 				if (isWindows32) 
 				{					
-					targetUserAsB = ADXRegistry.CurrentUser32;
+					targetUser = ADXRegistry.CurrentUser32;
 					targetMachine = ADXRegistry.LocalMachine32;
-					targetUserAsA = ADXRegistry.CurrentUser32.OpenSubKey("Software\\Classes", true);
+					targetClasses = ADXRegistry.CurrentUser32.OpenSubKey("Software\\Classes", true);
 				}
 				else
 				{					
-					targetUserAsB = ADXRegistry.CurrentUser64;
+					targetUser = ADXRegistry.CurrentUser64;
 					targetMachine = ADXRegistry.LocalMachine64;
-					targetUserAsA = ADXRegistry.CurrentUser64.OpenSubKey("Software\\Classes", true);
+					targetClasses = ADXRegistry.CurrentUser64.OpenSubKey("Software\\Classes", true);
 				}
 			}
 			string smartTagGUID = string.Empty;
@@ -985,7 +985,7 @@ public class ADXSmartTagModule : Component
 				}
 			}
 			string processModule = string.Empty;
-			if (isAsm)
+			if (isMachineWide)
 			{
 				// For a machine-wide registration, the host executable name is checked so that the
 				// Visual Studio and Express IDEs skip writing the Office keys.
@@ -1001,30 +1001,30 @@ public class ADXSmartTagModule : Component
 				{
 					if ((smartTagGUID != string.Empty) && (smartActionGUID != string.Empty))
 					{
-						if (temp == null)
-							temp = System.Activator.CreateInstance(module) as ADXSmartTagModule;
+						if (moduleInstance == null)
+							moduleInstance = System.Activator.CreateInstance(module) as ADXSmartTagModule;
 						// Creating the empty Actions and Recognizers keys under the user root is
 						// enough to list the action and the recognizer.
-						ADXRegistryKey regKeyAdxCStAI = targetUserAsB.CreateSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Actions\\{" + smartActionGUID + "}");
+						ADXRegistryKey actionKey = targetUser.CreateSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Actions\\{" + smartActionGUID + "}");
 						try
 						{
                         }
 						finally
 						{
-							if (regKeyAdxCStAI != null)
+							if (actionKey != null)
 							{
-								regKeyAdxCStAI.Dispose();
+								actionKey.Dispose();
 							}
 						}
-						ADXRegistryKey regKeyAdxCStRI = targetUserAsB.CreateSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Recognizers\\{" + smartTagGUID + "}");
+						ADXRegistryKey recognizerKey = targetUser.CreateSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Recognizers\\{" + smartTagGUID + "}");
 						try
 						{
                         }
 						finally
 						{
-							if (regKeyAdxCStRI != null)
+							if (recognizerKey != null)
 							{
-								regKeyAdxCStRI.Dispose();
+								recognizerKey.Dispose();
 							}
 						}
 					}
@@ -1035,29 +1035,29 @@ public class ADXSmartTagModule : Component
 				if (isWow64 && (!isAlreadyDone))
 				{
 					isAlreadyDone = true;
-					if (targetUserAsA.TargetRegistryHive == ADXTargetRegistryHive.trh64Bits)
+					if (targetClasses.TargetRegistryHive == ADXTargetRegistryHive.trh64Bits)
 					{
-						Utilities.Instance.RegisterType(module, true, isAsm, ADXTargetRegistryHive.trh32Bits, false);
-						Utilities.Instance.RegisterType(recognizer, true, isAsm, ADXTargetRegistryHive.trh32Bits, false);
-						Utilities.Instance.RegisterType(action, true, isAsm, ADXTargetRegistryHive.trh32Bits, false);
+						Utilities.Instance.RegisterType(module, true, isMachineWide, ADXTargetRegistryHive.trh32Bits, false);
+						Utilities.Instance.RegisterType(recognizer, true, isMachineWide, ADXTargetRegistryHive.trh32Bits, false);
+						Utilities.Instance.RegisterType(action, true, isMachineWide, ADXTargetRegistryHive.trh32Bits, false);
 					}
 					else
 					{
-						Utilities.Instance.RegisterType(module, true, isAsm, ADXTargetRegistryHive.trh64Bits, false);
-						Utilities.Instance.RegisterType(recognizer, true, isAsm, ADXTargetRegistryHive.trh64Bits, false);
-						Utilities.Instance.RegisterType(action, true, isAsm, ADXTargetRegistryHive.trh64Bits, false);
+						Utilities.Instance.RegisterType(module, true, isMachineWide, ADXTargetRegistryHive.trh64Bits, false);
+						Utilities.Instance.RegisterType(recognizer, true, isMachineWide, ADXTargetRegistryHive.trh64Bits, false);
+						Utilities.Instance.RegisterType(action, true, isMachineWide, ADXTargetRegistryHive.trh64Bits, false);
 					}
-					if (targetUserAsA != null)
+					if (targetClasses != null)
 					{
-						targetUserAsA.SwapPlatform();
+						targetClasses.SwapPlatform();
 					}
 					if (targetMachine != null)
 					{
 						targetMachine.SwapPlatform();
 					}
-					if (targetUserAsB != null)
+					if (targetUser != null)
 					{
-						targetUserAsB.SwapPlatform();
+						targetUser.SwapPlatform();
 					}
                 }
 				else
@@ -1069,21 +1069,21 @@ public class ADXSmartTagModule : Component
 		}
 		finally
 		{
-			if (temp != null)
+			if (moduleInstance != null)
 			{
-				temp.Dispose();			
+				moduleInstance.Dispose();			
 			}
-			if (targetUserAsA != null)
+			if (targetClasses != null)
 			{
-				targetUserAsA.Dispose();
+				targetClasses.Dispose();
 			}
 			if (targetMachine != null)
 			{
 				targetMachine.Dispose();
 			}
-			if (targetUserAsB != null)
+			if (targetUser != null)
 			{
-				targetUserAsB.Dispose();
+				targetUser.Dispose();
 			}
 		}
 	}
@@ -1095,40 +1095,40 @@ public class ADXSmartTagModule : Component
 	public static void ADXSmartTagUnregister(Type module, Type recognizer, Type action)
 	{
 		bool isWow64 = false;
-		bool isAsm = false;
+		bool isMachineWide = false;
 		ADXRegistryKey targetMachine = null;
-		ADXRegistryKey targetUserAsA = null;
-		ADXRegistryKey targetUserAsB = null;
+		ADXRegistryKey targetClasses = null;
+		ADXRegistryKey targetUser = null;
 		try
 		{
 			bool isWindows32 = true;
 			isWow64 = Utilities.CheckSystemWow64Support(ref isWindows32);
 			//HKCU\Software\Microsoft\Office\Common\Smart Tag\Actions
 			//HKCU\Software\Microsoft\Office\Common\Smart Tag\Recognizers
-			ADXRegistry regAdxCsI = ADXRegistry.CurrentUser.OpenKey("Software\\Classes\\CLSID\\" + module.GUID.ToString("B"), true);
+			ADXRegistry moduleClsidKey = ADXRegistry.CurrentUser.OpenKey("Software\\Classes\\CLSID\\" + module.GUID.ToString("B"), true);
 			try
 			{
-				if (regAdxCsI.CurrentKey == null)
+				if (moduleClsidKey.CurrentKey == null)
 				{
-					isAsm = true;
+					isMachineWide = true;
 				}
 			}
 			finally
 			{
-				regAdxCsI.Dispose();
+				moduleClsidKey.Dispose();
 			}
-			if (isAsm)
+			if (isMachineWide)
 			{
 				if (isWindows32)
 				{
-					targetUserAsB = ADXRegistry.CurrentUser32;
-					targetUserAsA = ADXRegistry.ClassesRoot32;
+					targetUser = ADXRegistry.CurrentUser32;
+					targetClasses = ADXRegistry.ClassesRoot32;
 					targetMachine = ADXRegistry.LocalMachine32;
 				}
 				else
 				{
-					targetUserAsB = ADXRegistry.CurrentUser64;
-					targetUserAsA = ADXRegistry.ClassesRoot64;
+					targetUser = ADXRegistry.CurrentUser64;
+					targetClasses = ADXRegistry.ClassesRoot64;
 					targetMachine = ADXRegistry.LocalMachine64;					
 				}
 			}
@@ -1136,19 +1136,19 @@ public class ADXSmartTagModule : Component
 			{
                 if (isWindows32)
 				{
-					targetUserAsB = ADXRegistry.CurrentUser32;
+					targetUser = ADXRegistry.CurrentUser32;
 					targetMachine = ADXRegistry.LocalMachine32;
-					targetUserAsA = ADXRegistry.CurrentUser32.OpenSubKey("Software\\Classes", true);
+					targetClasses = ADXRegistry.CurrentUser32.OpenSubKey("Software\\Classes", true);
 				}
 				else
 				{
-					targetUserAsB = ADXRegistry.CurrentUser64;
+					targetUser = ADXRegistry.CurrentUser64;
 					targetMachine = ADXRegistry.LocalMachine64;
-					targetUserAsA = ADXRegistry.CurrentUser64.OpenSubKey("Software\\Classes", true);
+					targetClasses = ADXRegistry.CurrentUser64.OpenSubKey("Software\\Classes", true);
 				}
 			}
 			string processModule = string.Empty;
-			if (isAsm)
+			if (isMachineWide)
 			{
 				processModule = Process.GetCurrentProcess().MainModule.ModuleName;
 			}
@@ -1182,36 +1182,36 @@ public class ADXSmartTagModule : Component
 					}
 					if ((smartTagGUID != string.Empty) && (smartActionGUID != string.Empty))
 					{
-						ADXRegistryKey regKeyAdxCStAI = targetUserAsB.OpenSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Actions", true);
+						ADXRegistryKey actionsKey = targetUser.OpenSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Actions", true);
 						try
 						{
-							if (regKeyAdxCStAI != null)
+							if (actionsKey != null)
 							{
 								// DeleteSubKey is called with false, so a missing action or
 								// recognizer key does not raise an error.
-								regKeyAdxCStAI.DeleteSubKey("{" + smartActionGUID +  "}", false);
+								actionsKey.DeleteSubKey("{" + smartActionGUID +  "}", false);
 							}
 						}
 						finally
 						{
-							if (regKeyAdxCStAI != null)
+							if (actionsKey != null)
 							{
-								regKeyAdxCStAI.Dispose();
+								actionsKey.Dispose();
 							}
 						}
-						ADXRegistryKey regKeyAdxCStRI = targetUserAsB.OpenSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Recognizers", true);
+						ADXRegistryKey recognizersKey = targetUser.OpenSubKey("Software\\Microsoft\\Office\\Common\\Smart Tag\\Recognizers", true);
 						try
 						{
-							if (regKeyAdxCStRI != null)
+							if (recognizersKey != null)
 							{
-								regKeyAdxCStRI.DeleteSubKey("{" + smartTagGUID + "}", false);
+								recognizersKey.DeleteSubKey("{" + smartTagGUID + "}", false);
 							}
 						}
 						finally
 						{
-							if (regKeyAdxCStRI != null)
+							if (recognizersKey != null)
 							{
-								regKeyAdxCStRI.Dispose();
+								recognizersKey.Dispose();
 							}
 						}
 					}
@@ -1225,13 +1225,13 @@ public class ADXSmartTagModule : Component
 					{				
 						targetMachine.SwapPlatform();
 					}
-					if (targetUserAsA != null)
+					if (targetClasses != null)
 					{				
-						targetUserAsA.SwapPlatform();
+						targetClasses.SwapPlatform();
 					}
-					if (targetUserAsB != null)
+					if (targetUser != null)
 					{				
-						targetUserAsB.SwapPlatform();
+						targetUser.SwapPlatform();
 					}
 				}
 				else
@@ -1239,9 +1239,9 @@ public class ADXSmartTagModule : Component
 					isAlreadyDone = false;
 					if (isWow64)
 					{
-						Utilities.Instance.UnregisterType(module, isAsm, targetUserAsA.TargetRegistryHive, false, true);
-						Utilities.Instance.UnregisterType(recognizer, isAsm, targetUserAsA.TargetRegistryHive, false, true);
-						Utilities.Instance.UnregisterType(action, isAsm, targetUserAsA.TargetRegistryHive, false, true);
+						Utilities.Instance.UnregisterType(module, isMachineWide, targetClasses.TargetRegistryHive, false, true);
+						Utilities.Instance.UnregisterType(recognizer, isMachineWide, targetClasses.TargetRegistryHive, false, true);
+						Utilities.Instance.UnregisterType(action, isMachineWide, targetClasses.TargetRegistryHive, false, true);
 					}
 				}
 			}
@@ -1249,17 +1249,17 @@ public class ADXSmartTagModule : Component
 		}
 		finally
 		{
-			if (targetUserAsA != null)
+			if (targetClasses != null)
 			{
-				targetUserAsA.Dispose();
+				targetClasses.Dispose();
 			}
 			if (targetMachine != null)
 			{
 				targetMachine.Dispose();
 			}
-			if (targetUserAsB != null)
+			if (targetUser != null)
 			{
-				targetUserAsB.Dispose();
+				targetUser.Dispose();
 			}
 		}
 	}
@@ -1272,9 +1272,9 @@ public class ADXSmartTagModule : Component
 	{
 		Guid typeGuid = Guid.Empty;
 		string progid;
-		ADXRegistry ukUserClasses;
-		ADXRegistry ukInProcServer32;
-		string progidsA;
+		ADXRegistry progIdKey;
+		ADXRegistry inprocServer32Key;
+		string registeredProgId;
 		Type[] regTypes = regService.GetRegistrableTypesInAssembly(assembly);
 		foreach (Type type in regTypes) 
 		{
@@ -1284,35 +1284,35 @@ public class ADXSmartTagModule : Component
 				progid = regService.GetProgIdForType(type);
 				if ((typeGuid != Guid.Empty) && (progid != string.Empty)) 
 				{			
-					ukUserClasses = ADXRegistry.ClassesRoot.OpenKey("CLSID\\{" + typeGuid.ToString() + "}\\ProgID", false);
+					progIdKey = ADXRegistry.ClassesRoot.OpenKey("CLSID\\{" + typeGuid.ToString() + "}\\ProgID", false);
 					try
 					{
-						if (ukUserClasses.CurrentKey != null) 
+						if (progIdKey.CurrentKey != null) 
 						{
-							progidsA = (string)ukUserClasses.CurrentKey.GetValue("", string.Empty);
+							registeredProgId = (string)progIdKey.CurrentKey.GetValue("", string.Empty);
 							// Only CLSIDs whose ProgID equals the one RegistrationServices gives
 							// for this type are changed, so other entries under the same GUID are
 							// left alone.
-							if (Utilities.CompareADXStrings(progidsA, progid)) 
+							if (Utilities.CompareADXStrings(registeredProgId, progid)) 
 							{
-								ukInProcServer32 = ADXRegistry.ClassesRoot.OpenKey("CLSID\\{" + typeGuid.ToString() + "}\\InprocServer32", true);
+								inprocServer32Key = ADXRegistry.ClassesRoot.OpenKey("CLSID\\{" + typeGuid.ToString() + "}\\InprocServer32", true);
 								try
 								{
-									if (ukInProcServer32.CurrentKey != null) 
+									if (inprocServer32Key.CurrentKey != null) 
 									{
-										ukInProcServer32.CurrentKey.SetValue("", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),"mscoree.dll"));
+										inprocServer32Key.CurrentKey.SetValue("", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),"mscoree.dll"));
 									}
 								}
 								finally
 								{
-									ukInProcServer32.Dispose();
+									inprocServer32Key.Dispose();
 								}
 							}
 						}
 					}
 					finally
 					{
-						ukUserClasses.Dispose();
+						progIdKey.Dispose();
 					}
 				}
 			}
@@ -1334,7 +1334,7 @@ public class ADXSmartTagModule : Component
 			string addinDir = System.IO.Path.GetDirectoryName(addinPath);
 			RegistrationServices asmReg = new RegistrationServices();
             Assembly addinAssembly;
-			addinAssembly = addinAssembly = Assembly.LoadFrom(System.IO.Path.Combine(addinDir, "ObroVik.SmartTag.dll"));			
+			addinAssembly = Assembly.LoadFrom(System.IO.Path.Combine(addinDir, "ObroVik.SmartTag.dll"));			
 			// The engine assembly is COM-registered and its type library exported only when it is
 			// not already in the GAC. It is then added to the GAC with the add-in path as the
 			// reference.
@@ -1345,11 +1345,11 @@ public class ADXSmartTagModule : Component
 					if (asmReg.RegisterAssembly(addinAssembly, AssemblyRegistrationFlags.None))
 					{
                         SetFullPathForMscoree(addinAssembly, asmReg);
-						TypelibExporter convtr = new TypelibExporter();
-						System.Runtime.InteropServices.ComTypes.ITypeLib typeLib = convtr.ExportAssembly(addinAssembly);
+						TypelibExporter exporter = new TypelibExporter();
+						System.Runtime.InteropServices.ComTypes.ITypeLib typeLib = exporter.ExportAssembly(addinAssembly);
 						if (typeLib != null)
 						{
-							Win32.RegisterTypeLib(typeLib, convtr.TLBName, Path.GetDirectoryName(convtr.TLBName));
+							Win32.RegisterTypeLib(typeLib, exporter.TLBName, Path.GetDirectoryName(exporter.TLBName));
 						}
 					}
 				}
@@ -1374,7 +1374,7 @@ public class ADXSmartTagModule : Component
 				SetFullPathForMscoree(addin, asmReg);
 				try
 				{
-                    using (ADXRegistry key = ADXRegistry.LocalMachine.CreateKey(@"" + addin.FullName))
+                    using (ADXRegistry key = ADXRegistry.LocalMachine.CreateKey(addin.FullName))
                     {
 					}
 				}
@@ -1412,27 +1412,27 @@ public class ADXSmartTagModule : Component
 			Assembly engine = Assembly.LoadFrom(Path.Combine(System.IO.Path.GetDirectoryName(addinPath), "ObroVik.SmartTag.dll"));
 			try
 			{
-				using (ADXRegistry lmm = ADXRegistry.LocalMachine.OpenKey("", true))
+				using (ADXRegistry addinsKey = ADXRegistry.LocalMachine.OpenKey("", true))
 				{
-					if (lmm.CurrentKey != null)
+					if (addinsKey.CurrentKey != null)
 					{
-						lmm.CurrentKey.DeleteSubKey(addin.FullName);
+						addinsKey.CurrentKey.DeleteSubKey(addin.FullName);
 					}
 				}
-				using (ADXRegistry lml = ADXRegistry.LocalMachine.OpenKey(@"", false))
+				using (ADXRegistry addinsKey = ADXRegistry.LocalMachine.OpenKey(@"", false))
 				{
-					if (lml.CurrentKey != null && lml.CurrentKey.GetSubKeyNames().Length == 0) 
+					if (addinsKey.CurrentKey != null && addinsKey.CurrentKey.GetSubKeyNames().Length == 0) 
 					{
 						lastAddin = true;
 					}
 				}						
 				if (lastAddin) 
 				{
-					using (ADXRegistry innerKey = ADXRegistry.LocalMachine.OpenKey(@"SOFTWARE\Add-in Express\InstalledProducts\", true))
+					using (ADXRegistry installedProductsKey = ADXRegistry.LocalMachine.OpenKey(@"SOFTWARE\Add-in Express\InstalledProducts\", true))
 					{
-						if (innerKey.CurrentKey != null)
+						if (installedProductsKey.CurrentKey != null)
 						{
-							innerKey.CurrentKey.DeleteSubKey("Add-in Express .NET", false);
+							installedProductsKey.CurrentKey.DeleteSubKey("Add-in Express .NET", false);
 						}
 					}
 				}
