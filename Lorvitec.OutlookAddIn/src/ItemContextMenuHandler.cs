@@ -1,7 +1,5 @@
 using Microsoft.Office.Interop.Outlook;
 using Taldalio.Office.Outlook;
-using Excp = System.Exception;
-using Comm = Microsoft.Office.Core.CommandBarButton;
 using System;
 
 namespace Lorvitec.OutlookAddIn
@@ -43,16 +41,16 @@ namespace Lorvitec.OutlookAddIn
                     _contact = new ContactInfo(outlookContact);
                     _ctxMenuPhone = (Microsoft.Office.Core.CommandBarPopup)commandBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlPopup, Temporary: true);
                     _ctxMenuPhone.Caption = "Call";
-                    _buttonsPhone = new Comm[_contact.PhoneNumbers.Count];
+                    _buttonsPhone = new Microsoft.Office.Core.CommandBarButton[_contact.PhoneNumbers.Count];
                     for (int i = 0; i < _buttonsPhone.Length; i++)
                     {
-                        _buttonsPhone[i] = (Comm)_ctxMenuPhone.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, Temporary: true);
+                        _buttonsPhone[i] = (Microsoft.Office.Core.CommandBarButton)_ctxMenuPhone.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, Temporary: true);
                         _buttonsPhone[i].Caption = _contact.PhoneNumbers[i].ToString();
                         _buttonsPhone[i].Tag = "Phone" + i;
                         _buttonsPhone[i].Click += OnMakeCall;
                     }
                 }
-                catch (Excp exp)
+                catch (System.Exception exp)
                 {
                     Log.Verbose("OnItemContextMenuDisplay: exception: " + exp.Message);
                 }
@@ -77,7 +75,7 @@ namespace Lorvitec.OutlookAddIn
                         m_LorvitecUserCtl.PlaceCall(_contact.SkypeFormatNumber);
                     }
                 }
-                catch (Excp exp)
+                catch (System.Exception exp)
                 {
                     // A malformed tag or a failed call is logged and swallowed, so the menu click
                     // itself never fails.
