@@ -7,7 +7,7 @@ namespace WcfClientLib
     /// <summary>
     /// In C#, you can't call delegates in a multithreaded context
     /// using the non thread-safe null-checking mechanism of:
-    /// <see cref="CallStatusEvent"/>v(args);
+    /// <see cref="CallStatusEvent"/>(args);
     /// <see cref="ConnectionStatusEvent"/>(args);
     /// <see cref="MakeVisibleEvent"/>(args);
     /// <see cref="ServerTerminatingEvent"/>()
